@@ -1,0 +1,11 @@
+using System.Windows.Forms;
+
+namespace Stubs {
+    internal class EmptyHelper {
+        internal static void DoNothing() {
+        }
+
+        public EmptyHelper() {
+        }
+    }
+}
