@@ -1,5 +1,4 @@
 using Com.Valrara.Common.Entity;
-using Com.Valrara.Common.Lib;
 using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Generic;

@@ -79,7 +79,7 @@ namespace WebApiFileSync.Controllers
 
                     if (Content!=null)
                     {
-                        File.WriteAllText(filePath, string.Join("", Content));
+                        System.IO.File.WriteAllText(filePath, string.Concat(Content.Select(m => m + "\n")));
 
 
                     }
