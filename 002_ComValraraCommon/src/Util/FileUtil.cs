@@ -58,7 +58,7 @@ namespace Com.Valrara.Common.Util
             {
                 var items = ExcludeChildDirection.Split('|');
                 var fixPathes = items.Where(m => m.Contains("*")).ToList();
-                var fixPathes1 = items.Where(m => !m.Contains("*")).Select(m => root + "\\" + m).ToList();
+                var fixPathes1 = items.Where(m => !m.Contains("*")).Select(m => root + Path.DirectorySeparatorChar + m).ToList();
                 // The full-path list goes in as fixPathes and the wildcard list as fixPathes1.
                 return IsExcludeDir(child, root, fixPathes1, fixPathes, true);
             }
@@ -120,8 +120,8 @@ namespace Com.Valrara.Common.Util
        /// </summary>
        public static bool IsExcludeDir(string item1, string child, string root, bool subPath)
         {
-            string[] items1 = item1.Split('\\');
-            string[] items2 = child.Replace(root + "\\", "").Split('\\');
+            string[] items1 = item1.Split(Path.DirectorySeparatorChar);
+            string[] items2 = child.Replace(root + Path.DirectorySeparatorChar, "").Split(Path.DirectorySeparatorChar);
             if (subPath && items2.Length > items1.Length)
             {
                 List<string> list = new List<string>();

@@ -70,8 +70,8 @@ namespace Com.Valrara.Common.Util
             byte[] after_http_byte = Encoding.UTF8.GetBytes("\r\n--" + boundary + "--\r\n");
             StringBuilder sb = new StringBuilder();
             sb.Append("Content-Disposition: form-data; name=\"fileUpload\"; filename=\"" + f.Name + "\"\r\n");
-            sb.AppendLine().Append("Content-Type: application/octet-stream; charset=utf-8");
-            sb.AppendLine().AppendLine();
+            sb.Append("Content-Type: application/octet-stream; charset=utf-8");
+            sb.Append("\r\n\r\n");
             var file_http_byte = Encoding.UTF8.GetBytes(sb.ToString());
 
             var file_byte = File.ReadAllBytes(fileName);

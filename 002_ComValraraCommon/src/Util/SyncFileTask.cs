@@ -119,7 +119,7 @@ namespace Com.Valrara.Common.Util
             {
                 foreach (var item in files)
                 {
-                    string rela = item.FullName.Replace("\\" + item.Name, "");
+                    string rela = item.FullName.Replace(Path.DirectorySeparatorChar + item.Name, "");
                     if (!FileUtil.IsExclude(this.ExcludeChildDirection, this.From, rela))
                     {
                         defFiles.Add(item);
@@ -150,7 +150,7 @@ namespace Com.Valrara.Common.Util
                 string[] filters = ExcludeFileName.Split(new char[] { '|' });
                 foreach (var item in files)
                 {
-                    string fileName = item.FullName.Split(new char[] { '\\' }).Last();
+                    string fileName = item.FullName.Split(new char[] { Path.DirectorySeparatorChar }).Last();
                     if (!FileUtil.IsFitFilter(filters, fileName))
                     {
                         defFiles.Add(item);
@@ -252,7 +252,8 @@ namespace Com.Valrara.Common.Util
                     //有以前的记录用以前的记录作为起始
                     //没有以前的记录
                     var arr = System.IO.File.ReadAllText(item.FullName).Replace("\n\r", "\n").Split(new char[] { '\n' });
-                    lastend = arr.Length - 1;
+                    // a file that ends with a line break leaves an empty piece after it: not a line
+                    lastend = arr.Last() == "" ? arr.Length - 2 : arr.Length - 1;
 
                     int laststart = find?.ReadLine ?? -1;
                     if (laststart > lastend)//如果小于以前的记录。就从0开始
@@ -261,7 +262,7 @@ namespace Com.Valrara.Common.Util
                     }
 
                     item.ReadLine = lastend;
-                    var arr1 = arr.Where((m, n) => n > laststart).ToList();
+                    var arr1 = arr.Where((m, n) => n > laststart && n <= lastend).ToList();
                     string fileName = string.Format("{0}_({1},{2})_{3}.txt", DateTime.Now.ToString("yyyyMMdd-HHmmss"), laststart, lastend, item.Name);
                     readMore = new ReadMoreEntity() { Start = lastend, End = laststart, Content = arr1, FileName = fileName };
 
