@@ -115,7 +115,7 @@ namespace Com.Valrara.Common.Util
         }
        /// <summary>
        /// Strips root from child and compares path segments, where "*" in item1 matches any one
-       /// segment. With subPath, child is cut to the pattern's depth, so pattern "bin\*" matches
+       /// segment, paths cut at the machine's separator. With subPath, child is cut to the pattern's depth, so pattern "bin\*" matches
        /// "C:\r\bin\x\y" under root "C:\r".
        /// </summary>
        public static bool IsExcludeDir(string item1, string child, string root, bool subPath)
