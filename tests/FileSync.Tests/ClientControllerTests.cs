@@ -26,9 +26,6 @@ public class ClientControllerTests(ServerFixture server)
         Assert.False(ok);
         Assert.Equal("认证失败，Token不匹配", (string)body!["message"]!);
 
-        (ok, body) = await server.Call("Client/Rpt", report, "wrong");
-        Assert.Equal("认证失败，Token不匹配", (string)body!["message"]!);
-
         (ok, body) = await server.Call("Client/Rpt", report, token);
         Assert.True(ok);
         Assert.Equal(token, (string)body!["token"]!);
