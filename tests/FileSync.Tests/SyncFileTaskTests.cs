@@ -110,6 +110,7 @@ public class SyncFileTaskTests
         Assert.Equal(["a", "b"], Lines());
         File.AppendAllText(log, "c\nd\n");
         Assert.Equal(["c", "d"], Lines());
+        Assert.Equal((1, 3), (sent.Single().more!.Start, sent.Single().more!.End));
         File.AppendAllText(log, "e\n");
         Assert.Equal(["e"], Lines());
         File.WriteAllText(log, "x\n");

@@ -47,6 +47,9 @@ public class UploadControllerTests(ServerFixture server)
         var (ok, text) = await UploadOne("bad-token", "1", "a.txt", [1]);
         Assert.False(ok);
         Assert.Contains("token已过期：bad-token", text);
+        await server.Call("Client/Rpt", new ClientWebEntity { Id = ServerFixture.NewId() });
+        (ok, text) = await UploadOne("", "1", "a.txt", [1]);
+        Assert.Contains("token已过期：", text);
 
         (ok, text) = await UploadOne(token, "no-such-task", "a.txt", [1]);
         Assert.False(ok);
@@ -64,6 +67,8 @@ public class UploadControllerTests(ServerFixture server)
         var (ok, _) = await server.Call("Upload/UploadReadMore", new ReadMoreEntity { FileName = "part.txt", Content = ["l1", "l2"] }, token, taskId);
         Assert.True(ok);
         Assert.Equal("l1\nl2\n", File.ReadAllText(Path.Combine(to, "part.txt")));
+        await server.Call("Upload/UploadReadMore", new ReadMoreEntity { FileName = "../out.txt", Content = ["l3"] }, token, taskId);
+        Assert.True(File.Exists(Path.Combine(to, "out.txt")));
     }
 
     [Fact]

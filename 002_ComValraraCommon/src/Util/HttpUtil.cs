@@ -128,6 +128,8 @@ namespace Com.Valrara.Common.Util
 
                 StreamReader sr = new StreamReader(response.GetResponseStream(), Encoding.UTF8);
                 string data = sr.ReadToEnd();
+                sr.Close();
+                response.Close();
                 var result = JsonConvert.DeserializeObject<TQ>(data);
                 return result;
             }

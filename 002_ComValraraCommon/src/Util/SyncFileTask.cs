@@ -251,7 +251,7 @@ namespace Com.Valrara.Common.Util
                 {
                     //有以前的记录用以前的记录作为起始
                     //没有以前的记录
-                    var arr = System.IO.File.ReadAllText(item.FullName).Replace("\n\r", "\n").Split(new char[] { '\n' });
+                    var arr = System.IO.File.ReadAllText(item.FullName).Replace("\r\n", "\n").Split(new char[] { '\n' });
                     // a file that ends with a line break leaves an empty piece after it: not a line
                     lastend = arr.Last() == "" ? arr.Length - 2 : arr.Length - 1;
 
@@ -264,7 +264,7 @@ namespace Com.Valrara.Common.Util
                     item.ReadLine = lastend;
                     var arr1 = arr.Where((m, n) => n > laststart && n <= lastend).ToList();
                     string fileName = string.Format("{0}_({1},{2})_{3}.txt", DateTime.Now.ToString("yyyyMMdd-HHmmss"), laststart, lastend, item.Name);
-                    readMore = new ReadMoreEntity() { Start = lastend, End = laststart, Content = arr1, FileName = fileName };
+                    readMore = new ReadMoreEntity() { Start = laststart, End = lastend, Content = arr1, FileName = fileName };
 
                 }
 

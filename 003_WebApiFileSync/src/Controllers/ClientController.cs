@@ -126,8 +126,8 @@ namespace WebApiFileSync.Controllers
 				{
 					tempDocEntity.Files.Add(new VersionFileInfo()
 					{
-						FileName = item.Replace(dataPath + @"/", ""),
-						Url = "/Data/" + item.Replace(dataPath + @"/", ""),
+						FileName = item.Replace(dataPath + Path.DirectorySeparatorChar, ""),
+						Url = "/Data/" + item.Replace(dataPath + Path.DirectorySeparatorChar, ""),
 						Dir = ""
 					});
 				}

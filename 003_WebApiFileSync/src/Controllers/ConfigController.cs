@@ -113,6 +113,10 @@ namespace WebApiFileSync.Controllers
         {
 
             var c = ClientService.GetClientByToken(clientId, null);
+            if (c == null)
+            {
+                throw new Exception("未找到客户端");
+            }
 
             return c.Tasks;
         }
@@ -121,6 +125,10 @@ namespace WebApiFileSync.Controllers
         {
 
             var client = ClientService.GetClientByToken(task.ClientId,null);
+            if (client == null)
+            {
+                throw new Exception("未找到客户端");
+            }
             client.Tasks.RemoveAll((m) => m.Id==task.Id);
             ClientService.UpdateClient(client);
             return Ok(task);
@@ -130,6 +138,10 @@ namespace WebApiFileSync.Controllers
         {
 
             var client = ClientService.GetClientByToken(task.ClientId, null);
+            if (client == null)
+            {
+                throw new Exception("未找到客户端");
+            }
             client.Tasks.RemoveAll((m) => m.Id == task.Id);
             ClientService.UpdateClient(client);
             return Ok("ok");
@@ -139,6 +151,10 @@ namespace WebApiFileSync.Controllers
         public IActionResult SaveTask([FromBody] SyncTaskEntity task)
         {
             var client = ClientService.GetClientByToken(task.ClientId, null);
+            if (client == null)
+            {
+                throw new Exception("未找到客户端");
+            }
             int interval;
             if (!int.TryParse(task.Interval, out interval))
             {

@@ -71,10 +71,10 @@ namespace WebApiFileSync.Controllers
                         System.IO.Directory.CreateDirectory(todir);
                     }
 
-                    var filePath = todir + "/" + fileName;
+                    var filePath = todir + "/" + Path.GetFileName(fileName);
                     if (task.AddTimestamp == "1")
                     {
-                        filePath = todir + "/" + DateTime.Now.ToString("yyMMdCHms") + fileName;
+                        filePath = todir + "/" + DateTime.Now.ToString("yyMMddHHmmss") + Path.GetFileName(fileName);
                     }
 
                     if (Content!=null)
@@ -85,10 +85,10 @@ namespace WebApiFileSync.Controllers
                     }
                     else
                     {
-                        var stream = file.OpenReadStream();
+                        using var stream = file.OpenReadStream();
                         byte[] b = new byte[stream.Length];
-                        stream.Read(b, 0, b.Length);
-                        FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite);
+                        stream.ReadExactly(b, 0, b.Length);
+                        using FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.ReadWrite);
                         fs.Write(b, 0, b.Length);
                         fs.Close();
                     }

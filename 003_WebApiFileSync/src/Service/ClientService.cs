@@ -98,7 +98,10 @@ namespace WebApiFileSync.Service
 		/// <returns></returns>
 		public static string GetToken(string id)
 		{
-			return keyValuePairs[id];
+			lock (_localObject)
+			{
+				return keyValuePairs[id];
+			}
 		}
 
 		/// <summary>
@@ -140,7 +143,7 @@ namespace WebApiFileSync.Service
 				{
 					t1.Tasks = new List<SyncTaskEntity>();
 				}
-				clients.Add(t1);
+				Clients.Add(t1);
 				Save();
 			}
 
@@ -161,8 +164,11 @@ namespace WebApiFileSync.Service
 		/// <param name="c"></param>
 		public static void Remove(ClientWebEntity c)
 		{
-			Clients.RemoveAll(m => m.Id == c.Id);
-			Save();
+			lock (_localObject)
+			{
+				Clients.RemoveAll(m => m.Id == c.Id);
+				Save();
+			}
 		}
 
 		/// <summary>
@@ -183,7 +189,7 @@ namespace WebApiFileSync.Service
 		public static ClientWebEntity ValidateToken(string token)
 		{
 
-			var t = Clients.Where(m => m.Token == token).FirstOrDefault();
+			var t = Clients.Where(m => !string.IsNullOrEmpty(m.Token) && m.Token == token).FirstOrDefault();
 			if (t == null)
 			{
 				throw new Exception("token已过期：" + token);

@@ -22,7 +22,7 @@ namespace WebApiFileSync.Service
 				var data = JsonConvert.DeserializeObject<TQ>(context);
 				return data;
 			}
-			catch (Exception)
+			catch (Exception) when (!File.Exists(filePath))
 			{
 				return null;
 			}
@@ -43,6 +43,7 @@ namespace WebApiFileSync.Service
 			}
 			catch (Exception)
 			{
+				throw;
 			}
 		}
 	}
