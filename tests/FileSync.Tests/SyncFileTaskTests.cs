@@ -55,8 +55,10 @@ public class SyncFileTaskTests
         task.Start();
         Assert.Equal(["a.txt", "b.txt"], Sent());
         lock (sent) sent.Clear();
+        using var done = new ManualResetEventSlim();
+        SyncFileTask.OnLog = (log, group) => { if (log.StartsWith("检测到")) done.Set(); };
         File.AppendAllText(b, "more");
-        for (int i = 0; i < 100 && Sent().Count == 0; i++) Thread.Sleep(100);
+        Assert.True(done.Wait(10000)); // the pass has saved its record
         task.Stop();
         Assert.Equal(["b.txt"], Sent());
 
