@@ -6,10 +6,10 @@ namespace Com.Valrara.Common.Util
 {
    public class EasyTimer
     {
-        Timer CursorGetTimer;
+        Timer timer;
         Action start;
 
-        Task task1;
+        Task task;
 
         System.Threading.CancellationTokenSource CancellationTokenSource;
         /// <summary>
@@ -21,33 +21,33 @@ namespace Com.Valrara.Common.Util
             this.start = start;
             this.start();
 
-             CursorGetTimer = new System.Timers.Timer();
-             CursorGetTimer.Enabled = true;
-             CursorGetTimer.Elapsed += new ElapsedEventHandler(objLombok_CursorGet_Elapsed1);
+             timer = new System.Timers.Timer();
+             timer.Enabled = true;
+             timer.Elapsed += new ElapsedEventHandler(Timer_Elapsed);
 
-            CursorGetTimer.Interval = Convert.ToInt32(Interval * 1000);
+            timer.Interval = Interval * 1000;
             
-            CursorGetTimer.Start();
+            timer.Start();
            
            
         }
 
-        void objLombok_CursorGet_Elapsed1(object sender, ElapsedEventArgs e)
+        void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // A tick is skipped while the previous run is still going, so runs never overlap.
-            if(task1 == null || task1.IsCompleted)
+            if(task == null || task.IsCompleted)
             {
                 CancellationTokenSource = new System.Threading.CancellationTokenSource();
-                task1 = new Task(start, CancellationTokenSource.Token);
-                task1.Start(); 
+                task = new Task(start, CancellationTokenSource.Token);
+                task.Start(); 
             }
         }
 
         public void Stop()
         {
-            CursorGetTimer.Close();
-            CursorGetTimer.Stop();
-            if(task1 != null && !task1.IsCompleted)
+            timer.Close();
+            timer.Stop();
+            if(task != null && !task.IsCompleted)
             {
                 // The token only stops a task not yet started; a running action is not
                 // interrupted.
