@@ -57,10 +57,9 @@ namespace Com.Valrara.Common.Util
             else
             {
                 var items = ExcludeChildDirection.Split('|');
-                var fixPathes = items.Where(m => m.Contains("*")).ToList();
-                var fixPathes1 = items.Where(m => !m.Contains("*")).Select(m => root + Path.DirectorySeparatorChar + m).ToList();
-                // The full-path list goes in as fixPathes and the wildcard list as fixPathes1.
-                return IsExcludeDir(child, root, fixPathes1, fixPathes, true);
+                var wildcardPaths = items.Where(m => m.Contains("*")).ToList();
+                var fullPaths = items.Where(m => !m.Contains("*")).Select(m => root + Path.DirectorySeparatorChar + m).ToList();
+                return IsExcludeDir(child, root, fullPaths, wildcardPaths, true);
             }
         }
 
@@ -74,7 +73,7 @@ namespace Com.Valrara.Common.Util
             if (System.IO.Directory.Exists(path))
             {
                 System.IO.DirectoryInfo fi = new System.IO.DirectoryInfo(path);
-                var files = fi.GetFiles().ToList().Select(m =>FileUtil.FileToSimpleFile(m)).ToList();
+                var files = fi.GetFiles().Select(m =>FileUtil.FileToSimpleFile(m)).ToList();
 
                 if (checkChild)
                 {
@@ -94,15 +93,15 @@ namespace Com.Valrara.Common.Util
             }
         }
 
-        public static bool IsExcludeDir(string child, string root, List<string> fixPathes, List<string> fixPathes1, bool subPath)
+        public static bool IsExcludeDir(string child, string root, List<string> fullPaths, List<string> wildcardPaths, bool subPath)
         {
-            if (fixPathes.Contains(child))
+            if (fullPaths.Contains(child))
             {
                 return true;
             }
             else
             {
-                foreach (var item in fixPathes1)
+                foreach (var item in wildcardPaths)
                 {
                     if (IsExcludeDir(item,child, root, subPath))
                     {
@@ -114,28 +113,28 @@ namespace Com.Valrara.Common.Util
 
         }
        /// <summary>
-       /// Strips root from child and compares path segments, where "*" in item1 matches any one
+       /// Strips root from child and compares path segments, where "*" in pattern matches any one
        /// segment, paths cut at the machine's separator. With subPath, child is cut to the pattern's depth, so pattern "bin\*" matches
        /// "C:\r\bin\x\y" under root "C:\r".
        /// </summary>
-       public static bool IsExcludeDir(string item1, string child, string root, bool subPath)
+       public static bool IsExcludeDir(string pattern, string child, string root, bool subPath)
         {
-            string[] items1 = item1.Split(Path.DirectorySeparatorChar);
-            string[] items2 = child.Replace(root + Path.DirectorySeparatorChar, "").Split(Path.DirectorySeparatorChar);
-            if (subPath && items2.Length > items1.Length)
+            string[] patternParts = pattern.Split(Path.DirectorySeparatorChar);
+            string[] childParts = child.Replace(root + Path.DirectorySeparatorChar, "").Split(Path.DirectorySeparatorChar);
+            if (subPath && childParts.Length > patternParts.Length)
             {
                 List<string> list = new List<string>();
-                for (int i = 0; i < items1.Length; i++)
+                for (int i = 0; i < patternParts.Length; i++)
                 {
-                    list.Add(items2[i]);
+                    list.Add(childParts[i]);
                 }
-                items2 = list.ToArray();
+                childParts = list.ToArray();
             }
             // A child shallower than the pattern never matches.
-            if (items1.Length != items2.Length) return false;
-            for (int i = 0; i < items1.Length; i++)
+            if (patternParts.Length != childParts.Length) return false;
+            for (int i = 0; i < patternParts.Length; i++)
             {
-                if (items1[i] != "*" && items1[i] != items2[i])
+                if (patternParts[i] != "*" && patternParts[i] != childParts[i])
                 {
                     return false;
                 }
