@@ -48,7 +48,7 @@ namespace Com.Valrara.Common.Util
                 if (_changes.ContainsKey(_id))
                 {
                     // Returns a copy, so callers can iterate while events keep adding.
-                    return _changes[_id].Where(m => true).ToList();
+                    return _changes[_id].ToList();
                 }
                 else
                 {
@@ -65,9 +65,9 @@ namespace Com.Valrara.Common.Util
         {
             if (type!= WatcherChangeTypes.Deleted)
             {
-                var Msg = new FileInfo(path);
+                var file = new FileInfo(path);
                 // Directory events are dropped; only files are tracked.
-                if((Msg.Attributes & FileAttributes.Directory)!=0)
+                if((file.Attributes & FileAttributes.Directory)!=0)
                 {
                         
                     return;
@@ -81,22 +81,22 @@ namespace Com.Valrara.Common.Util
                         _changes.Add(_id, new List<SimpleFileInfo>());
                     }
                     var list = _changes[_id];
-                    list.RemoveAll(m => m.FullName == Msg.FullName && m.ChangeType == type);
+                    list.RemoveAll(m => m.FullName == file.FullName && m.ChangeType == type);
 
-                    var d1 = FileUtil.FileToSimpleFile(Msg);
-                    d1.ChangeType = type;
-                    list.Add(d1); 
+                    var info = FileUtil.FileToSimpleFile(file);
+                    info.ChangeType = type;
+                    list.Add(info); 
                 }
             }
         }
-        public string WatcherStart(string id,string StrWarcherPath, string FilterType, bool IsEnableRaising, bool IsInclude)
+        public string WatcherStart(string id,string StrWatcherPath, string FilterType, bool IsEnableRaising, bool IsInclude)
         {
             try
             {
                 // Overrides the id given to the constructor; entries recorded under the old id
                 // stay in the shared dictionary.
                 _id = id;
-                if (Directory.Exists(StrWarcherPath))
+                if (Directory.Exists(StrWatcherPath))
                 {
 
                     // Between BeginInit and EndInit enabling events is deferred, so watching
@@ -116,7 +116,7 @@ namespace Com.Valrara.Common.Util
                     _filesystemWatcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.Attributes | NotifyFilters.Size | NotifyFilters.LastWrite | NotifyFilters.LastAccess | NotifyFilters.CreationTime | NotifyFilters.Security;
              
                     //path to watch
-                    _filesystemWatcher.Path = StrWarcherPath;
+                    _filesystemWatcher.Path = StrWatcherPath;
                     _filesystemWatcher.Created += new FileSystemEventHandler(_filesystemWatcher_Created);
                     _filesystemWatcher.Changed += new FileSystemEventHandler(_filesystemWatcher_Changed);
                     _filesystemWatcher.Deleted += new FileSystemEventHandler(_filesystemWatcher_Deleted);

@@ -215,14 +215,14 @@ namespace Com.Valrara.Common.Util
                     //文件变更历史中去除item
 
                     //sucess，上传成功的文件
-                    var Sucess = itemIds.Where(m => m.Value == "sucess").Select(m => m.Key).ToList();
+                    var succeeded = itemIds.Where(m => m.Value == "sucess").Select(m => m.Key).ToList();
                     //other 失败的文件
-                    var Other = itemIds.Where(m => m.Value != "sucess").Select(m => m.Key).ToList();
-                    fileWatcher.ClearChange(Sucess);
+                    var failed = itemIds.Where(m => m.Value != "sucess").Select(m => m.Key).ToList();
+                    fileWatcher.ClearChange(succeeded);
 
                     if (itemIds.Count > 0)
                     {
-                        this.Log(string.Format("检测到【{0}】文件上传成功，【{1}】个失败。", Sucess.Count, Other.Count));
+                        this.Log(string.Format("检测到【{0}】文件上传成功，【{1}】个失败。", succeeded.Count, failed.Count));
                     }
 
                 }
@@ -262,9 +262,9 @@ namespace Com.Valrara.Common.Util
                     }
 
                     item.ReadLine = lastend;
-                    var arr1 = arr.Where((m, n) => n > laststart && n <= lastend).ToList();
+                    var newLines = arr.Where((m, n) => n > laststart && n <= lastend).ToList();
                     string fileName = string.Format("{0}_({1},{2})_{3}.txt", DateTime.Now.ToString("yyyyMMdd-HHmmss"), laststart, lastend, item.Name);
-                    readMore = new ReadMoreEntity() { Start = laststart, End = lastend, Content = arr1, FileName = fileName };
+                    readMore = new ReadMoreEntity() { Start = laststart, End = lastend, Content = newLines, FileName = fileName };
 
                 }
 
@@ -304,12 +304,12 @@ namespace Com.Valrara.Common.Util
         {
             return SyncFileTask.TaskRecordPath + "\\" + id + ".json";
         }
-        public void SaveTaskRecord(string id, List<SimpleFileInfo> lineNos)
+        public void SaveTaskRecord(string id, List<SimpleFileInfo> records)
         {
 
             try
             {
-                var jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(lineNos);
+                var jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(records);
                 File.WriteAllText(this.GetPath(id), jsonData);
             }
             catch (Exception e)
