@@ -36,7 +36,7 @@ public class ConfigControllerTests(ServerFixture server)
 
         var (ok, body) = await server.Call("Config/SaveClient", new { Id = first, Name = "name1", Token = "tk", ClientGroup = group, ClientNo = "7" });
         Assert.True(ok);
-        var saved = ClientService.GetClientByToken(first, null);
+        var saved = ClientService.GetClientById(first, null);
         Assert.Equal(("name1", "tk", group, "7"), (saved.Name, saved.Token, saved.ClientGroup, saved.ClientNo));
 
         (ok, body) = await server.Call("Config/SaveClient", new { Id = second, Name = "name2", ClientGroup = group, ClientNo = "7" });
@@ -55,7 +55,7 @@ public class ConfigControllerTests(ServerFixture server)
         await server.Register(id);
         var (ok, _) = await server.Call("Config/DeleteClient", new { Id = id });
         Assert.True(ok);
-        Assert.Null(ClientService.GetClientByToken(id, null));
+        Assert.Null(ClientService.GetClientById(id, null));
     }
 
     [Fact]
@@ -68,7 +68,7 @@ public class ConfigControllerTests(ServerFixture server)
 
         var (ok, body) = await server.Call("Config/CopyClient", new { Id = to, CopyFromId = from });
         Assert.True(ok);
-        var copied = ClientService.GetClientByToken(to, null).Tasks.Single();
+        var copied = ClientService.GetClientById(to, null).Tasks.Single();
         Assert.Equal((taskId, "/tmp/copied", to), (copied.Id, copied.From, copied.ClientId));
 
         (_, body) = await server.Call("Config/CopyClient", new { Id = to, CopyFromId = to });
@@ -109,7 +109,7 @@ public class ConfigControllerTests(ServerFixture server)
         var (ok, body) = await server.Call("Config/SaveTask", Task(id, interval, from));
         Assert.False(ok);
         Assert.Equal(message, (string)body!["message"]!);
-        Assert.Empty(ClientService.GetClientByToken(id, null).Tasks);
+        Assert.Empty(ClientService.GetClientById(id, null).Tasks);
     }
 
     [Theory]
@@ -122,6 +122,6 @@ public class ConfigControllerTests(ServerFixture server)
         var taskId = await server.AddTask(id, Task(id));
         var (ok, _) = await server.Call(path, new { Id = taskId, ClientId = id });
         Assert.True(ok);
-        Assert.Empty(ClientService.GetClientByToken(id, null).Tasks);
+        Assert.Empty(ClientService.GetClientById(id, null).Tasks);
     }
 }

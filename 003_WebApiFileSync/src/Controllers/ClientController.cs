@@ -14,7 +14,7 @@ namespace WebApiFileSync.Controllers
 	{
 		private readonly ILogger<ClientController> _logger;
 
-		public static List<VersionFileInfo> Verions;
+		public static List<VersionFileInfo> Versions;
 
 		public ClientController(ILogger<ClientController> logger, IHttpContextAccessor accessor)
 		{
@@ -52,27 +52,27 @@ namespace WebApiFileSync.Controllers
 				}
 			}
 
-			var tt = ClientService.GetClientByToken(clientId, RequestIP);
-			if (tt == null)
+			var client = ClientService.GetClientById(clientId, RequestIP);
+			if (client == null)
 			{
-				ClientService.AddUnknowClient(RequestIP, clientName, clientId);
+				ClientService.AddUnknownClient(RequestIP, clientName, clientId);
 				throw new Exception("重试");
 			}
 			//没有任何Token
-			tt.ClientVersion = clientVersion;
-			if (tt.Token == "NULL" || tt.Token == "重试")
+			client.ClientVersion = clientVersion;
+			if (client.Token == "NULL" || client.Token == "重试")
 			{
-				throw new Exception(tt.Token);
+				throw new Exception(client.Token);
 			}
-			if (tt.Token == "Auth" || string.IsNullOrEmpty(tt.Token))
+			if (client.Token == "Auth" || string.IsNullOrEmpty(client.Token))
 			{
-				ClientService.Auth(tt);
-				return tt;
+				ClientService.Auth(client);
+				return client;
 			}
 
-			if (tt.Token == RequestToken && !string.IsNullOrEmpty(RequestToken))
+			if (client.Token == RequestToken && !string.IsNullOrEmpty(RequestToken))
 			{
-				return tt;
+				return client;
 			}
 			throw new Exception("认证失败，Token不匹配");
 		}
@@ -91,11 +91,11 @@ namespace WebApiFileSync.Controllers
 		[ActionName("RegName")]
 		public ClientWebEntity RegName(string clientId, string clientName)
 		{
-			var client = ClientService.GetClientByToken(clientId, RequestIP);
+			var client = ClientService.GetClientById(clientId, RequestIP);
 			if (client != null)
 			{
 				client.Name = clientName;
-				client.ClientVersion = Verions == null ? "1.1.0.0" : Verions.Max(m => m.Version);
+				client.ClientVersion = Versions == null ? "1.1.0.0" : Versions.Max(m => m.Version);
 				client.Token = "NULL";
 				ClientService.UpdateClient(client);
 			}
@@ -114,17 +114,17 @@ namespace WebApiFileSync.Controllers
 			string dataPath = AppDomain.CurrentDomain.BaseDirectory + @"/Data";
 
 			string webPath = AppDomain.CurrentDomain.BaseDirectory + @"/WebApiFileSync.dll";
-			var t = System.Diagnostics.FileVersionInfo.GetVersionInfo(webPath);
-			var file = t.FileVersion;
+			var versionInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(webPath);
+			var fileVersion = versionInfo.FileVersion;
 
-			VersionEntity tempDocEntity = new() { Verison = file, Files = [] };
+			VersionEntity versionEntity = new() { Verison = fileVersion, Files = [] };
 
-			if (clientVersion != file)
+			if (clientVersion != fileVersion)
 			{
-				var result = Directory.GetFiles(dataPath);
-				foreach (var item in result)
+				var files = Directory.GetFiles(dataPath);
+				foreach (var item in files)
 				{
-					tempDocEntity.Files.Add(new VersionFileInfo()
+					versionEntity.Files.Add(new VersionFileInfo()
 					{
 						FileName = item.Replace(dataPath + Path.DirectorySeparatorChar, ""),
 						Url = "/Data/" + item.Replace(dataPath + Path.DirectorySeparatorChar, ""),
@@ -133,7 +133,7 @@ namespace WebApiFileSync.Controllers
 				}
 
 			}
-			return tempDocEntity;
+			return versionEntity;
 		}
 	}
 }

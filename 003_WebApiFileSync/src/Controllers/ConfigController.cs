@@ -34,27 +34,27 @@ namespace WebApiFileSync.Controllers
         {
 
             var ip = HttpContext.Connection.RemoteIpAddress.MapToIPv4().ToString();
-            var list = ClientService.Clients.Where((m) => m.Ip == ip.ToString()).ToList();
+            var list = ClientService.Clients.Where((m) => m.Ip == ip).ToList();
             return list;
         }
 
-        public IActionResult SaveClient([FromBody] ClientWebEntity login)
+        public IActionResult SaveClient([FromBody] ClientWebEntity client)
         {
-            int index = ClientService.Clients.FindIndex((m) => m.Id == login.Id);
+            int index = ClientService.Clients.FindIndex((m) => m.Id == client.Id);
             if (index >= 0)
             {
-                var find=ClientService.Clients.Where((m) => m.Id != login.Id && login.ClientGroup != "" && login.ClientGroup==m.ClientGroup && login.ClientNo!="" && login.ClientNo==m.ClientNo).FirstOrDefault();
+                var find=ClientService.Clients.Where((m) => m.Id != client.Id && client.ClientGroup != "" && client.ClientGroup==m.ClientGroup && client.ClientNo!="" && client.ClientNo==m.ClientNo).FirstOrDefault();
                 if (find != null)
                 {
                     throw new Exception("组,编号不能用于佛照顾");
                 }
 
-                ClientService.Clients[index].Name = login.Name;
-                ClientService.Clients[index].Token = login.Token;
-                ClientService.Clients[index].ClientGroup = login.ClientGroup;
-                ClientService.Clients[index].ClientNo = login.ClientNo;
+                ClientService.Clients[index].Name = client.Name;
+                ClientService.Clients[index].Token = client.Token;
+                ClientService.Clients[index].ClientGroup = client.ClientGroup;
+                ClientService.Clients[index].ClientNo = client.ClientNo;
                 JsonSave.WriteArray(ClientService.equipsPath, ClientService.Clients);
-                return Ok(login);
+                return Ok(client);
             }
             else
             {
@@ -78,14 +78,14 @@ namespace WebApiFileSync.Controllers
                 throw new Exception("相同设备不用拷贝");
             }
 
-            var from = ClientService.GetClientByToken(c.CopyFromId,null);
+            var from = ClientService.GetClientById(c.CopyFromId,null);
             if (from == null)
             {
 
                 throw new Exception("源设备未找到");
             }
 
-            var to = ClientService.GetClientByToken(c.Id, null);
+            var to = ClientService.GetClientById(c.Id, null);
             if (to == null)
             {
 
@@ -112,7 +112,7 @@ namespace WebApiFileSync.Controllers
         public List<SyncTaskEntity> GetTasks(String clientId)
         {
 
-            var c = ClientService.GetClientByToken(clientId, null);
+            var c = ClientService.GetClientById(clientId, null);
             if (c == null)
             {
                 throw new Exception("未找到客户端");
@@ -124,7 +124,7 @@ namespace WebApiFileSync.Controllers
         public IActionResult DeleteTask1([FromBody] SyncTaskEntity task)
         {
 
-            var client = ClientService.GetClientByToken(task.ClientId,null);
+            var client = ClientService.GetClientById(task.ClientId,null);
             if (client == null)
             {
                 throw new Exception("未找到客户端");
@@ -137,7 +137,7 @@ namespace WebApiFileSync.Controllers
         public IActionResult DeleteTask([FromBody] SyncTaskEntity task)
         {
 
-            var client = ClientService.GetClientByToken(task.ClientId, null);
+            var client = ClientService.GetClientById(task.ClientId, null);
             if (client == null)
             {
                 throw new Exception("未找到客户端");
@@ -150,7 +150,7 @@ namespace WebApiFileSync.Controllers
 
         public IActionResult SaveTask([FromBody] SyncTaskEntity task)
         {
-            var client = ClientService.GetClientByToken(task.ClientId, null);
+            var client = ClientService.GetClientById(task.ClientId, null);
             if (client == null)
             {
                 throw new Exception("未找到客户端");
@@ -176,7 +176,7 @@ namespace WebApiFileSync.Controllers
 
             if (task.Id == "0")
             {
-                task.Id = DateTime.Now.Ticks.ToString() ?? "";
+                task.Id = DateTime.Now.Ticks.ToString();
 
                 task.ConfigVersion = "0";
                 client.Tasks.Add(task);
@@ -187,7 +187,7 @@ namespace WebApiFileSync.Controllers
                 if (index >= 0)
                 {
 
-                    task.ConfigVersion = (Convert.ToInt32(task.ConfigVersion) + 1).ToString() ?? "";
+                    task.ConfigVersion = (Convert.ToInt32(task.ConfigVersion) + 1).ToString();
                     client.Tasks[index] = task;
                 }
             }

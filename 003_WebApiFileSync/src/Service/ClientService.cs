@@ -14,12 +14,12 @@ namespace WebApiFileSync.Service
 		public static string equipsPath = AppContext.BaseDirectory + "/clients.json";
 
 		// 注册列表
-		public static Dictionary<string, string> keyValuePairs = [];
+		public static Dictionary<string, string> requestTokens = [];
 
 		/// <summary>
 		/// 线程锁
 		/// </summary>
-		private static object _localObject = new();
+		private static object _lock = new();
 
 		private static List<ClientWebEntity> clients;
 
@@ -30,7 +30,7 @@ namespace WebApiFileSync.Service
 		{
 			get
 			{
-				lock (_localObject)
+				lock (_lock)
 				{
 					if (clients == null)
 					{
@@ -42,9 +42,9 @@ namespace WebApiFileSync.Service
 					}
 					foreach (var item in clients)
 					{
-						foreach (var item1 in item.Tasks ?? new List<SyncTaskEntity>())
+						foreach (var task in item.Tasks ?? new List<SyncTaskEntity>())
 						{
-							item1.ClientId = item.Id;
+							task.ClientId = item.Id;
 						}
 					}
 
@@ -65,7 +65,7 @@ namespace WebApiFileSync.Service
 		/// </summary>
 		private static void Save()
 		{
-			lock (_localObject)
+			lock (_lock)
 			{
 				JsonSave.WriteArray(equipsPath, clients);
 			}
@@ -78,15 +78,15 @@ namespace WebApiFileSync.Service
 		/// <param name="token"></param>
 		public static void Reg(string id, string token)
 		{
-			lock (_localObject)
+			lock (_lock)
 			{
-				if (keyValuePairs.ContainsKey(id))
+				if (requestTokens.ContainsKey(id))
 				{
-					keyValuePairs[id] = token;
+					requestTokens[id] = token;
 				}
 				else
 				{
-					keyValuePairs.Add(id, token);
+					requestTokens.Add(id, token);
 				}
 			}
 		}
@@ -98,16 +98,16 @@ namespace WebApiFileSync.Service
 		/// <returns></returns>
 		public static string GetToken(string id)
 		{
-			lock (_localObject)
+			lock (_lock)
 			{
-				return keyValuePairs[id];
+				return requestTokens[id];
 			}
 		}
 
 		/// <summary>
 		/// 添加未知客户端
 		/// </summary>
-		public static void AddUnknowClient(string ip, string name, string id)
+		public static void AddUnknownClient(string ip, string name, string id)
 		{
 			var client = new ClientWebEntity();
 			client.Ip = ip;
@@ -134,16 +134,16 @@ namespace WebApiFileSync.Service
 		/// <summary>
 		/// 添加客户端
 		/// </summary>
-		/// <param name="t1"></param>
-		public static void AddClient(ClientWebEntity t1)
+		/// <param name="client"></param>
+		public static void AddClient(ClientWebEntity client)
 		{
-			lock (_localObject)
+			lock (_lock)
 			{
-				if (t1.Tasks == null)
+				if (client.Tasks == null)
 				{
-					t1.Tasks = new List<SyncTaskEntity>();
+					client.Tasks = new List<SyncTaskEntity>();
 				}
-				Clients.Add(t1);
+				Clients.Add(client);
 				Save();
 			}
 
@@ -152,8 +152,8 @@ namespace WebApiFileSync.Service
 		/// <summary>
 		/// 更新客户端
 		/// </summary>
-		/// <param name="t1"></param>
-		public static void UpdateClient(ClientWebEntity t1)
+		/// <param name="client"></param>
+		public static void UpdateClient(ClientWebEntity client)
 		{
 			Save();
 		}
@@ -164,7 +164,7 @@ namespace WebApiFileSync.Service
 		/// <param name="c"></param>
 		public static void Remove(ClientWebEntity c)
 		{
-			lock (_localObject)
+			lock (_lock)
 			{
 				Clients.RemoveAll(m => m.Id == c.Id);
 				Save();
@@ -176,7 +176,7 @@ namespace WebApiFileSync.Service
 		/// </summary>
 		/// <param name="clientId"></param>
 		/// <returns></returns>
-		public static ClientWebEntity GetClientByToken(string clientId, string ip)
+		public static ClientWebEntity GetClientById(string clientId, string ip)
 		{
 			return Clients.Where(m => m.Id == clientId).FirstOrDefault();
 		}
@@ -189,12 +189,12 @@ namespace WebApiFileSync.Service
 		public static ClientWebEntity ValidateToken(string token)
 		{
 
-			var t = Clients.Where(m => !string.IsNullOrEmpty(m.Token) && m.Token == token).FirstOrDefault();
-			if (t == null)
+			var client = Clients.Where(m => !string.IsNullOrEmpty(m.Token) && m.Token == token).FirstOrDefault();
+			if (client == null)
 			{
 				throw new Exception("token已过期：" + token);
 			}
-			return t;
+			return client;
 		}
 	}
 }
