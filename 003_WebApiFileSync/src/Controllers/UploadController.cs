@@ -23,16 +23,16 @@ namespace WebApiFileSync.Controllers
         {
             _environment = env;
         }
-        public IActionResult UploadReadMore([FromBody] ReadMoreEntity login)
+        public IActionResult UploadReadMore([FromBody] ReadMoreEntity readMore)
         {
             var c = GetClient();
             if (c==null)
             {
                 throw new Exception("未找到客户端");
             }
-            UploadContent(c, login.FileName, login.Content,null);
+            UploadContent(c, readMore.FileName, readMore.Content,null);
 
-            return Ok(@"上传成功！" + login.FileName);
+            return Ok(@"上传成功！" + readMore.FileName);
         }
 
         public IActionResult UploadOne()
@@ -54,7 +54,7 @@ namespace WebApiFileSync.Controllers
 
 
 
-        private void UploadContent(ClientWebEntity c, string fileName,List<string>? Content,IFormFile? file)
+        private void UploadContent(ClientWebEntity c, string fileName,List<string>? content,IFormFile? file)
         {
             string taskId = Request.Headers[Data._HeaderTaskIdName].ToString();
             var task= c.Tasks.Where((m) => m.Id == taskId).FirstOrDefault();
@@ -77,9 +77,9 @@ namespace WebApiFileSync.Controllers
                         filePath = todir + "/" + DateTime.Now.ToString("yyMMddHHmmss") + Path.GetFileName(fileName);
                     }
 
-                    if (Content!=null)
+                    if (content!=null)
                     {
-                        System.IO.File.WriteAllText(filePath, string.Concat(Content.Select(m => m + "\n")));
+                        System.IO.File.WriteAllText(filePath, string.Concat(content.Select(m => m + "\n")));
 
 
                     }
@@ -104,8 +104,7 @@ namespace WebApiFileSync.Controllers
 
         public string GetTk()
         {
-            string TraceIdentifier = this.HttpContext.TraceIdentifier;
-            return ClientService.GetToken(TraceIdentifier);
+            return ClientService.GetToken(this.HttpContext.TraceIdentifier);
         }
         public ClientWebEntity? GetClient()
         {

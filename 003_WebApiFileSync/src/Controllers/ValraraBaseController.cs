@@ -12,8 +12,7 @@ namespace WebApiFileSync.Controllers
     {
         public string? RequestToken {
             get {
-                string TraceIdentifier = this.HttpContext.TraceIdentifier;
-                return ClientService.GetToken(TraceIdentifier);
+                return ClientService.GetToken(this.HttpContext.TraceIdentifier);
             }
          }
         public IHttpContextAccessor _accessor;
@@ -26,9 +25,7 @@ namespace WebApiFileSync.Controllers
         {
             get
             {
-                var ip=  this._accessor.HttpContext.Connection.RemoteIpAddress.MapToIPv4().ToString();
-              
-                return ip;
+                return this._accessor.HttpContext.Connection.RemoteIpAddress.MapToIPv4().ToString();
             }
         }
 

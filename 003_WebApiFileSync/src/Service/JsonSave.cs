@@ -18,9 +18,8 @@ namespace WebApiFileSync.Service
 		{
 			try
 			{
-				string context = File.ReadAllText(filePath);
-				var data = JsonConvert.DeserializeObject<TQ>(context);
-				return data;
+				string content = File.ReadAllText(filePath);
+				return JsonConvert.DeserializeObject<TQ>(content);
 			}
 			catch (Exception) when (!File.Exists(filePath))
 			{
@@ -36,15 +35,8 @@ namespace WebApiFileSync.Service
 		public static void WriteArray<TQ>(string filePath, List<TQ> newCfg)
 			where TQ : class
 		{
-			try
-			{
-				var context = JsonConvert.SerializeObject(newCfg);
-				File.WriteAllText(filePath, context);
-			}
-			catch (Exception)
-			{
-				throw;
-			}
+			var content = JsonConvert.SerializeObject(newCfg);
+			File.WriteAllText(filePath, content);
 		}
 	}
 }
